@@ -83,6 +83,7 @@ namespace Infinidrill
 
         protected override void Initialize()
         {
+            Components.Add(new FrameRateCounter(this));
             base.Initialize();
         }
 
