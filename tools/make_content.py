@@ -63,18 +63,19 @@ def fill(pixels, width, rect, colour):
 
 def sprite_sheet():
     names = MISC + PARTS + LANDS + EFFECTS
-    width, cell = 1024, 64
-    rects, x, y = {}, 0, 0
+    width, cell, pad = 1100, 64, 2  # each sprite has a 2-pixel border of its own colour, so filtering
+    rects, x, y = {}, 0, 0           # a stretched sprite does not pull in its neighbours
     for name in names:
         if name == "title":
             continue
         w = cell * 4 if name in SHEETS else cell
-        if x + w > width:
-            x, y = 0, y + cell
-        rects[name] = (x, y, w, cell)
-        x += w
-    rects["title"] = (0, y + cell, 640, 82)
-    height = y + cell + 82
+        if x + w + 2 * pad > width:
+            x, y = 0, y + cell + 2 * pad
+        rects[name] = (x + pad, y + pad, w, cell)
+        x += w + 2 * pad
+    y += cell + 2 * pad
+    rects["title"] = (pad, y + pad, 640, 82)
+    height = y + 82 + 2 * pad
     pixels = bytearray(width * height * 4)
     used = set()
     for i, name in enumerate(names):
@@ -85,9 +86,9 @@ def sprite_sheet():
         while colour in used:  # distinct per name
             colour = (colour[0], max(colour[1] - 7, 0), colour[2], colour[3])
         used.add(colour)
-        fill(pixels, width, rects[name], colour)
+        rx, ry, rw, rh = rects[name]
+        fill(pixels, width, (rx - pad, ry - pad, rw + 2 * pad, rh + 2 * pad), colour)
         if name in SHEETS:  # a darker band that moves one step per frame shows the drill turning
-            rx, ry, _, _ = rects[name]
             dark = tuple(int(c * 0.6) for c in colour[:3]) + (255,)
             for frame in range(4):
                 fill(pixels, width, (rx + frame * cell, ry + frame * 16, cell, 8), dark)
@@ -144,16 +145,44 @@ void main()
 """
 
 
+# SpriteBatch hands the layer's corners in screen pixels (the viewport's bounds); this puts them on the
+# screen through ViewportSize alone, so each sky layer fills the view wherever the camera is.
+VERTEX_SHADER = """#ifdef GL_ES
+precision highp float;
+precision mediump int;
+#endif
+uniform vec4 vs_uniforms_vec4[1];
+attribute vec4 vs_v0;
+attribute vec4 vs_v1;
+attribute vec4 vs_v2;
+varying vec4 vFrontColor;
+varying vec4 vTexCoord0;
+void main()
+{
+    vec2 size = vs_uniforms_vec4[0].xy;
+    gl_Position = vec4(vs_v0.x / size.x * 2.0 - 1.0, 1.0 - vs_v0.y / size.y * 2.0, 0.0, 1.0);
+    vFrontColor = vs_v1;
+    vTexCoord0 = vs_v2;
+}
+"""
+
+
 def starfield_effect():
-    """Samples the layer at its texture coordinate moved by ScrollMatrix, times the vertex colour."""
+    """Draws a sky layer over the whole view: samples it at its texture coordinate moved by
+    ScrollMatrix, times the vertex colour."""
     i32, u16, i16 = (lambda v: struct.pack("<i", v)), (lambda v: struct.pack("<H", v)), (lambda v: struct.pack("<h", v))
     b = lambda v: bytes([v])
     mgfx = b"MGFX" + b(10) + b(0) + i32(0x53544152)
-    mgfx += i32(1) + string("ps_uniforms_vec4") + i16(80) + i32(2) + i32(0) + u16(0) + i32(1) + u16(16)
+    mgfx += i32(2) + string("ps_uniforms_vec4") + i16(80) + i32(2) + i32(0) + u16(0) + i32(1) + u16(16)
+    mgfx += string("vs_uniforms_vec4") + i16(16) + i32(1) + i32(0) + u16(0)
     glsl = PIXEL_SHADER.encode("ascii")
-    mgfx += i32(1) + b(0) + i32(len(glsl)) + glsl
+    mgfx += i32(2) + b(0) + i32(len(glsl)) + glsl
     mgfx += b(1) + b(0) + b(0) + b(0) + b(0) + string("ps_s0") + b(2)  # sampler ps_s0 -> parameter 2
     mgfx += b(1) + b(0) + b(0)  # uses constant buffer 0, no attributes
+    glsl = VERTEX_SHADER.encode("ascii")
+    mgfx += b(1) + i32(len(glsl)) + glsl + b(0) + b(1) + b(1) + b(3)  # no samplers, buffer 1, 3 attributes
+    for index, (usage, name) in enumerate([(0, "vs_v0"), (1, "vs_v1"), (2, "vs_v2")]):  # position, colour, uv
+        mgfx += string(name) + b(usage) + b(0) + i16(index)
     identity = [1.0 if r == c else 0.0 for r in range(4) for c in range(4)]
     mgfx += i32(3)
     mgfx += b(1) + b(3) + string("ViewportSize") + string("") + i32(0) + b(1) + b(2) + i32(0) + i32(0)
@@ -161,7 +190,7 @@ def starfield_effect():
     mgfx += b(2) + b(3) + string("ScrollMatrix") + string("") + i32(0) + b(4) + b(4) + i32(0) + i32(0)
     mgfx += struct.pack("<16f", *identity)
     mgfx += b(3) + b(7) + string("Texture") + string("") + i32(0) + b(0) + b(0) + i32(0) + i32(0)
-    mgfx += i32(1) + string("Starfield") + i32(0) + i32(1) + string("Pass1") + i32(0) + i32(-1) + i32(0) + b(0) * 3
+    mgfx += i32(1) + string("Starfield") + i32(0) + i32(1) + string("Pass1") + i32(0) + i32(1) + i32(0) + b(0) * 3
     mgfx += b"MGFX"
     body = seven_bit(1) + string("Microsoft.Xna.Framework.Content.EffectReader") + i32(0) + seven_bit(0)
     body += seven_bit(1) + i32(len(mgfx)) + mgfx
