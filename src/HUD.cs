@@ -233,6 +233,13 @@ namespace Infinidrill
             // Shows the world distance divided by 100, truncated, labelled as feet.
             spriteBatch.DrawString(font, (distance / 100 ).ToString() + " ft", new Vector2((int)beaconPosition.X - 14, (int)beaconPosition.Y + 25), Color.Yellow, 0, Vector2.Zero, 0.8f, SpriteEffects.None, 0);
             spriteBatch.End();
+
+            // Each of these begins its own batch: the Hull, Fuel and Cargo bars down the top left,
+            // and the Upgrade button top right, just above the frame rate line.
+            power.Draw(spriteBatch, font);
+            fuel.Draw(spriteBatch, font);
+            cargo.Draw(spriteBatch, font);
+            drillSettingsButton.Draw(spriteBatch, font, gd);
         }
     }
 }

@@ -634,6 +634,12 @@ namespace Infinidrill
 
                 var rect = new Rectangle((int)pos.X, (int)pos.Y, 1, 1);
 
+                // Only the first frame of a press on the drill opens the sell screen; MenuShown
+                // stays set until the button is up.
+                if (!MenuShown && rect.Intersects(Rectangle) && MenuSell != null)
+                    MenuSell();
+                MenuShown = true;
+
                 List<Land> l = generator.LandTree.GetObjects(rect);
 
                 foreach (Land land in l)

@@ -141,10 +141,10 @@ namespace Infinidrill.Menu
             for (int y = 0; y <= map.GetUpperBound(0); ++y)
                 for (int x = 0; x <= map.GetUpperBound(1); ++x)
                 {
-                    if (map[y, x] == (int)Parts.drill_module)
+                    if (map[y, x] == (int)Parts.BlankPart)
                         moduleTotal++;
-                    if (map[y, x] == (int)Parts.drill_head || map[y, x] == (int)Parts.drill_head1 || 
-                        map[y, x] == (int)Parts.drill_head2)
+                    if (map[y, x] == (int)Parts.DrillBottom || map[y, x] == (int)Parts.DrillLeft || 
+                        map[y, x] == (int)Parts.DrillRight)
                         drillTotal++;
                     // Shows "Purchased" only when the drill's map has the same dimensions and
                     // every cell matches.

@@ -256,7 +256,7 @@ namespace Infinidrill.Menu
 
 
                 if (p.Value.GetType() != typeof(DrillPart))
-                    spriteBatch.Draw(p.Value.Texture, p.Key, Color.White);
+                    spriteBatch.Draw(p.Value.Texture, p.Key, p.Value.SourceRectangle, Color.White);
             }
 
             // Part Details

@@ -73,7 +73,8 @@ namespace Infinidrill.Tests
         /// </summary>
         public void Step(float seconds = 1 / 60f)
         {
-            typeof(Game).GetProperty("IsActive").GetSetMethod(true).Invoke(Game, new object[] { true });
+            object platform = typeof(Game).GetField("Platform", Private).GetValue(Game);
+            platform.GetType().GetProperty("IsActive").SetValue(platform, true);
             var elapsed = TimeSpan.FromSeconds(seconds);
             total += elapsed;
             var gameTime = new GameTime(total, elapsed);
@@ -125,6 +126,15 @@ namespace Infinidrill.Tests
         static IntPtr display;
         static bool left, right;
 
+        /// <summary>
+        /// Lets MonoGame's SDL see what the X server was told, since Step runs no event loop.
+        /// </summary>
+        public static void Pump()
+        {
+            var pump = (Delegate)typeof(Game).Assembly.GetType("Sdl").GetField("PumpEvents").GetValue(null);
+            pump.DynamicInvoke();
+        }
+
         public static void SetKeys(params Keys[] keys)
         {
             typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static)
@@ -146,6 +156,7 @@ namespace Infinidrill.Tests
             left = leftPressed;
             right = rightPressed;
             XSync(display, 0);
+            Pump();
         }
 
         /// <summary>
@@ -160,6 +171,7 @@ namespace Infinidrill.Tests
                 if (right) XTestFakeButtonEvent(display, 3, 0, 0);
                 left = right = false;
                 XSync(display, 0);
+                Pump();
             }
         }
     }
