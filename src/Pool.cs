@@ -18,23 +18,6 @@ namespace Infinidrill
         }
 
         Stack<Node> free = new Stack<Node>();
-        int count;
-
-        /// <summary>
-        /// Items made so far, in use or free.
-        /// </summary>
-        public int Count
-        {
-            get { return count; }
-        }
-
-        /// <summary>
-        /// Items waiting to be handed out.
-        /// </summary>
-        public int Free
-        {
-            get { return free.Count; }
-        }
 
         /// <summary>
         /// Makes howMany more items ready to hand out.
@@ -43,7 +26,6 @@ namespace Infinidrill
         {
             for (int i = 0; i < howMany; i++)
                 free.Push(new Node { Item = new T() });
-            count += howMany;
         }
 
         /// <summary>
