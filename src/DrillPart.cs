@@ -108,7 +108,7 @@ namespace Infinidrill
                 float rotation = (float)Math.Atan2(outward.Y, outward.X) - MathHelper.PiOver2;
                 flames.Velocity = 20 + 60 * EngineLevel;
                 flames.AddParticles(Position + outward * Helper.DRILL_SIZE, outward, rotation);
-                smoke.AddParticles(Position + outward * Helper.DRILL_SIZE * 1.5f, outward, rotation);
+                smoke.AddParticles(Position + outward * Helper.DRILL_SIZE * 1.5f);
             }
             flames.Update(dt);
             smoke.Update(dt);

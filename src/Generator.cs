@@ -641,8 +641,8 @@ namespace Infinidrill
 
         #region Effects
         /// <summary>
-        /// Throws small particles of the block off its worked side, one burst for each drill
-        /// facing that side.
+        /// Throws small particles of the block from its worked side, one burst for each drill
+        /// facing that side; BlockParticleSystem slows them to rest.
         /// </summary>
         internal void CreateLandParticles(Land land, Side side, List<DrillPart> drills)
         {
@@ -652,24 +652,19 @@ namespace Infinidrill
             {
                 Vector2 at = drill.Position;
                 Vector2 where;
-                float angle;
                 if (side == Side.Top)
                 {
                     if (at.X < r.Left || at.X > r.Right)
                         continue;
                     where = new Vector2(at.X, r.Top);
-                    angle = -MathHelper.PiOver2;
                 }
                 else
                 {
                     if (at.Y < r.Top || at.Y > r.Bottom)
                         continue;
                     where = new Vector2(side == Side.Right ? r.Right : r.Left, at.Y);
-                    angle = side == Side.Right ? 0 : MathHelper.Pi;
                 }
-                angle += Helper.RandomBetween(-MathHelper.PiOver4, MathHelper.PiOver4);
-                particles.AddParticles(where, new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)),
-                    Helper.RandomBetween(0, MathHelper.TwoPi));
+                particles.AddParticles(where);
             }
         }
 

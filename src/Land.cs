@@ -23,10 +23,21 @@ namespace Infinidrill
         public float Power;
         public Chunk Chunk;
 
+        float liquid;
         /// <summary>
-        /// Water held, 1 for a full block (more when compressed).
+        /// Water held, 1 for a full block (more when compressed). A change marks the chunk, so
+        /// water that moves is written when its chunk leaves.
         /// </summary>
-        public float Liquid { get; set; }
+        public float Liquid
+        {
+            get { return liquid; }
+            set
+            {
+                if (value != liquid && Chunk != null)
+                    Chunk.HasChanges = true;
+                liquid = value;
+            }
+        }
         public bool Settled { get; set; }
         public int SettleCount { get; set; }
 
@@ -53,7 +64,7 @@ namespace Infinidrill
             Rectangle = new Rectangle((int)position.X, (int)position.Y, Helper.LAND_SIZE, Helper.LAND_SIZE);
             SetType(type, source);
             Collidable = collidable;
-            Liquid = liquid;
+            this.liquid = liquid;
             Settled = false;
             SettleCount = 0;
         }

@@ -82,6 +82,13 @@ namespace Infinidrill.Tests
             typeof(InfinidrillGame).GetMethod("Draw", Private).Invoke(Game, new object[] { gameTime });
         }
 
+        public Color Pixel(int x, int y)
+        {
+            var pixel = new Color[1];
+            Game.GraphicsDevice.GetBackBufferData(new Rectangle(x, y, 1, 1), pixel, 0, 1);
+            return pixel[0];
+        }
+
         public void Steps(int count, float seconds = 1 / 60f)
         {
             for (int i = 0; i < count; i++)

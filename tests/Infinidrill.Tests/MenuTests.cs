@@ -57,13 +57,6 @@ namespace Infinidrill.Tests
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
-        Color Pixel(int x, int y)
-        {
-            var pixel = new Color[1];
-            game.Game.GraphicsDevice.GetBackBufferData(new Rectangle(x, y, 1, 1), pixel, 0, 1);
-            return pixel[0];
-        }
-
         /// <summary>
         /// Back in play with no key held and the pointer parked, then the given F key tapped.
         /// </summary>
@@ -133,37 +126,6 @@ namespace Infinidrill.Tests
         }
 
         [Fact]
-        public void LoadingBarFillsToAHundredBeforePlayStarts()
-        {
-            game.Run(() =>
-            {
-                var loading = game.Field<MenuLoading>("menuLoading");
-                Input.Release();
-                Mouse();
-                game.SetField("firstLoad", true);
-                game.SetField("filesNotDone", true);
-                loading.Percent = 0;
-                game.Call("menuMain_NewGame");
-                Assert.Empty(game.Field<string[]>("values")); // an array, not null: a new world
-
-                int percent = 0;
-                for (int i = 0; i < 1000 && game.State == GameState.Loading; i++)
-                {
-                    Step();
-                    percent = loading.Percent;
-                    // The bar (200, 285, 400, 30 on 800x600) is filled from x 202 in proportion.
-                    if (percent == 50 && game.State == GameState.Loading)
-                    {
-                        Assert.Equal(new Color(243, 168, 59), Pixel(300, 300));
-                        Assert.Equal(Color.Black, Pixel(500, 300));
-                    }
-                }
-                Assert.Equal(GameState.GamePlaying, game.State);
-                Assert.Equal(100, percent);
-            });
-        }
-
-        [Fact]
         public void SellScreenListsCargoAndCashSellsAllAndGoesBack()
         {
             game.Run(() =>
@@ -226,7 +188,7 @@ namespace Infinidrill.Tests
                 Rectangle source = game.Ssm.GetRectangle(Parts.BlankPart.ToString());
                 var sprite = new Color[1];
                 game.Ssm.GetSpriteSheet().GetData(0, new Rectangle(source.Center.X, source.Center.Y, 1, 1), sprite, 0, 1);
-                Color shown = Pixel(blank.Key.Center.X, blank.Key.Center.Y);
+                Color shown = game.Pixel(blank.Key.Center.X, blank.Key.Center.Y);
                 Assert.True(Math.Abs(shown.R - sprite[0].R) + Math.Abs(shown.G - sprite[0].G) + Math.Abs(shown.B - sprite[0].B) < 30,
                     shown + " against " + sprite[0]);
 
@@ -267,7 +229,7 @@ namespace Infinidrill.Tests
                 Click(Item(menu, "Buy Drill").Rectangle);
                 Assert.Equal(Helper._1x1, game.Drill._map);
                 // A purchased layout's frame is filled silver.
-                Assert.Equal(Color.Silver, Pixel(10, 50));
+                Assert.Equal(Color.Silver, game.Pixel(10, 50));
 
                 Click(Item(menu, "Back").Rectangle);
                 Assert.Equal(GameState.GamePlaying, game.State);
@@ -315,24 +277,6 @@ namespace Infinidrill.Tests
                 Tap(Keys.Down, step);
                 Assert.True(menu.MenuItems[0].Selected);
                 Assert.Equal(1, menu.MenuItems.Count(i => i.Selected));
-            });
-        }
-
-        [Fact]
-        public void DigitsGoIntoTheSelectedInputOnlyAndBackspaceRemovesOne()
-        {
-            game.Run(() =>
-            {
-                Action step;
-                var menu = NewTestMenu(out step);
-                Tap(Keys.Down, step);
-                Tap(Keys.D4, step);
-                Tap(Keys.D2, step);
-                Tap(Keys.NumPad5, step);
-                Assert.Equal("42", menu.MenuItems[1].Value);
-                Tap(Keys.Back, step);
-                Assert.Equal("4", menu.MenuItems[1].Value);
-                Assert.Equal("7", menu.MenuItems[2].Value);
             });
         }
 

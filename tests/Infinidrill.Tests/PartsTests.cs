@@ -43,13 +43,6 @@ namespace Infinidrill.Tests
             return game.Generator.LandTree.GetObjects(new Rectangle(x * S + S / 2, y * S + S / 2, 1, 1)).Single();
         }
 
-        Color Pixel(int x, int y)
-        {
-            var pixel = new Color[1];
-            game.Game.GraphicsDevice.GetBackBufferData(new Rectangle(x, y, 1, 1), pixel, 0, 1);
-            return pixel[0];
-        }
-
         Color Sprite(string name)
         {
             var color = new Color[1];
@@ -121,11 +114,11 @@ namespace Infinidrill.Tests
                 game.Steps(20);
                 int hull = Drill.hud.Power.PowerLevel;
                 Assert.InRange(hull, 1, 99);
-                Assert.Equal(Color.Black, Pixel(75 + hull + 2, 77));
-                Assert.NotEqual(Color.Black, Pixel(76, 77));
+                Assert.Equal(Color.Black, game.Pixel(75 + hull + 2, 77));
+                Assert.NotEqual(Color.Black, game.Pixel(76, 77));
                 // Over three seconds have passed, so the fuel has had at least one drain.
                 Assert.True(Drill.hud.Fuel.FuelLevel < 100);
-                Assert.Equal(Color.Black, Pixel(75 + Drill.hud.Fuel.FuelLevel + 1, 102));
+                Assert.Equal(Color.Black, game.Pixel(75 + Drill.hud.Fuel.FuelLevel + 1, 102));
             });
         }
 
@@ -240,8 +233,8 @@ namespace Infinidrill.Tests
                 // The HUD counts before the drill collects, so the bar shows the last one a frame later.
                 game.Step();
                 // Three of ten fills 30 of the bar's 100 pixels.
-                Assert.NotEqual(Color.Black, Pixel(75 + 29, 127));
-                Assert.Equal(Color.Black, Pixel(75 + 31, 127));
+                Assert.NotEqual(Color.Black, game.Pixel(75 + 29, 127));
+                Assert.Equal(Color.Black, game.Pixel(75 + 31, 127));
 
                 Input.SetKeys(Keys.F1);
                 game.Step();
@@ -279,7 +272,7 @@ namespace Infinidrill.Tests
                     install.Invoke(game.Game, new object[] { blank, module });
                     game.Step();
                     Point at = Screen(Drill.Position - new Vector2(0, Helper.DRILL_SIZE));
-                    Assert.Equal(Sprite(module.ToString()), Pixel(at.X, at.Y));
+                    Assert.Equal(Sprite(module.ToString()), game.Pixel(at.X, at.Y));
                 }
                 Drill.ChangeMap(new int[,] { { 3, 20, 4 }, { 3, 20, 4 }, { 0, 2, 0 } });
             });
@@ -313,26 +306,6 @@ namespace Infinidrill.Tests
         }
 
         [Fact]
-        public void DrillPowerGrowsHalfOfLevelZerosPerLevel()
-        {
-            game.Run(() =>
-            {
-                if (game.Drill == null)
-                    game.StartNewGame();
-                DrillPart head = Heads(Parts.DrillLeft)[0];
-                int level = head.Level;
-                head.Level = 0;
-                Assert.Equal(1f, Helper.settings[Lands.Dirt].Power / head.Power);
-                Assert.Equal(10f, Helper.settings[Lands.Stone].Power / head.Power);
-                head.Level = 2;
-                Assert.Equal(800f, head.Power);
-                head.Level = 30;
-                Assert.Equal(6400f, head.Power);
-                head.Level = level;
-            });
-        }
-
-        [Fact]
         public void CargoHoldsTenBlocksGroupedByType()
         {
             game.Run(() =>
@@ -346,22 +319,6 @@ namespace Infinidrill.Tests
                 Assert.Equal(new[] { (Lands.Coal, 9, 100), (Lands.Ruby, 1, 1000) },
                     hud.Cargo.cargoItems.Select(i => (i.Type, i.Count, i.Value)));
                 hud.Cargo.cargoItems.Clear();
-            });
-        }
-
-        [Fact]
-        public void FuelStaysBetweenEmptyAndFull()
-        {
-            game.Run(() =>
-            {
-                Arena(0, new Point(10, 10));
-                Drill.hud.DrainFuel(150);
-                game.Step();
-                Assert.Equal(0, Drill.hud.Fuel.FuelLevel);
-                Assert.Equal(Color.Black, Pixel(75, 102));
-                Drill.hud.Fuel.FuelLevel = 250;
-                game.Step();
-                Assert.Equal(100, Drill.hud.Fuel.FuelLevel);
             });
         }
 

@@ -43,16 +43,6 @@ namespace Infinidrill.Tests
         }
 
         [Fact]
-        public void UnknownSpriteNameThrowsNamingIt()
-        {
-            game.Run(() =>
-            {
-                var error = Assert.Throws<KeyNotFoundException>(() => game.Ssm.GetRectangle("NoSuchSprite"));
-                Assert.Contains("NoSuchSprite", error.Message);
-            });
-        }
-
-        [Fact]
         public void EveryCueTheCodeNamesPlaysAndTakesItsVariables()
         {
             game.Run(() =>

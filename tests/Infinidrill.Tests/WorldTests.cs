@@ -79,10 +79,30 @@ namespace Infinidrill.Tests
         {
             game.Run(() =>
             {
-                game.StartNewGame();
+                var loading = game.Field<MenuLoading>("menuLoading");
+                Input.Release();
+                game.SetField("firstLoad", true);
+                game.SetField("filesNotDone", true);
+                loading.Percent = 0;
+                game.Call("menuMain_NewGame");
+                Assert.Empty(game.Field<string[]>("values")); // an array, not null: a new world
+                bool barSeen = false;
+                for (int i = 0; i < 1000 && game.State == GameState.Loading; i++)
+                {
+                    game.Step();
+                    // The bar (200, 285, 400, 30 on 800x600) is filled from x 202 in proportion.
+                    if (loading.Percent == 50 && game.State == GameState.Loading)
+                    {
+                        Assert.Equal(new Color(243, 168, 59), game.Pixel(300, 300));
+                        Assert.Equal(Color.Black, game.Pixel(500, 300));
+                        barSeen = true;
+                    }
+                }
+                Assert.True(barSeen);
+                Assert.Equal(GameState.GamePlaying, game.State);
                 game.Steps(60);
                 Vehicle drill = game.Drill;
-                Assert.Equal(100, game.Field<MenuLoading>("menuLoading").Percent);
+                Assert.Equal(100, loading.Percent);
                 Land floor = Block(game.Generator, (int)drill.Position.X / L, -16);
                 Assert.Equal(Lands.Brick, floor.Type);
                 Assert.Equal(floor.Rectangle.Top, drill.Rectangle.Bottom, 2.0);
@@ -181,8 +201,14 @@ namespace Infinidrill.Tests
                 {
                     game.Step();
                     BlockParticleSystem particles;
-                    if (game.Generator.blockParticles.TryGetValue(Lands.Grass, out particles))
-                        thrown |= particles.ActiveParticles > 0;
+                    if (game.Generator.blockParticles.TryGetValue(Lands.Grass, out particles) && particles.ActiveParticles > 0)
+                    {
+                        // Debris slows to rest: its acceleration points against its velocity.
+                        var debris = ((Particle[])typeof(ParticleSystem).GetField("particles", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .GetValue(particles)).First(p => p.Active);
+                        Assert.True(Vector2.Dot(debris.Acceleration, debris.Velocity) < 0);
+                        thrown = true;
+                    }
                 }
                 Input.Release();
                 Assert.True(thrown);
@@ -401,21 +427,31 @@ namespace Infinidrill.Tests
         }
 
         [Fact]
-        public void WaterMovesFromAFullBlockIntoTheEmptiedOneBelow()
+        public void WaterMovesFromAFullBlockIntoTheEmptiedOneBelowAcrossAChunkEdge()
         {
             game.Run(() =>
             {
+                // Row 63 is the bottom of chunk row 0, row 64 the top of chunk row 1.
                 Generator world = NewWorld();
-                Solid(world, 10, 20, 12, 23);
-                Land full = Block(world, 11, 21);
+                Solid(world, 10, 62, 12, 65);
+                Land full = Block(world, 11, 63);
                 full.Collidable = false;
                 full.Liquid = 1;
-                Land below = Block(world, 11, 22);
+                world.SaveAllChunks();
+                Land below = Block(world, 11, 64);
                 world.DeleteBlock(below.Chunk, below, false, false);
 
                 world.SimulateAllWater();
                 Assert.Equal(1f, below.Liquid, 3);
                 Assert.Equal(0f, full.Liquid, 3);
+
+                // Both chunks leave and come back: the water is neither lost nor doubled.
+                int far = 10 * Helper.CHUNKSIZE_PIXELS;
+                world.CalculateCurrent(new Rectangle(far, far, 20, 20));
+                world.CalculateCurrent(new Rectangle(-10, -10, 20, 20));
+                Assert.Equal(0f, Block(world, 11, 63).Liquid, 3);
+                Assert.Equal(1f, Block(world, 11, 64).Liquid, 3);
+                Generator.DeleteAllFiles();
             });
         }
     }
