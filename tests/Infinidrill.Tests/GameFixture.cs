@@ -96,16 +96,20 @@ namespace Infinidrill.Tests
         }
 
         /// <summary>
-        /// New Game as the main menu raises it, stepped until play starts.
+        /// New Game as the main menu raises it, stepped until play starts; eachStep runs after
+        /// every step.
         /// </summary>
-        public void StartNewGame()
+        public void StartNewGame(Action eachStep = null)
         {
             Input.Release();
             SetField("firstLoad", true);
             SetField("filesNotDone", true);
             Call("menuMain_NewGame");
             for (int i = 0; i < 1000 && State != GameState.GamePlaying; i++)
+            {
                 Step();
+                eachStep?.Invoke();
+            }
             Assert.Equal(GameState.GamePlaying, State);
         }
 

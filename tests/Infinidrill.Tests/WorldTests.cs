@@ -80,16 +80,10 @@ namespace Infinidrill.Tests
             game.Run(() =>
             {
                 var loading = game.Field<MenuLoading>("menuLoading");
-                Input.Release();
-                game.SetField("firstLoad", true);
-                game.SetField("filesNotDone", true);
                 loading.Percent = 0;
-                game.Call("menuMain_NewGame");
-                Assert.Empty(game.Field<string[]>("values")); // an array, not null: a new world
                 bool barSeen = false;
-                for (int i = 0; i < 1000 && game.State == GameState.Loading; i++)
+                game.StartNewGame(() =>
                 {
-                    game.Step();
                     // The bar (200, 285, 400, 30 on 800x600) is filled from x 202 in proportion.
                     if (loading.Percent == 50 && game.State == GameState.Loading)
                     {
@@ -97,9 +91,9 @@ namespace Infinidrill.Tests
                         Assert.Equal(Color.Black, game.Pixel(500, 300));
                         barSeen = true;
                     }
-                }
+                });
                 Assert.True(barSeen);
-                Assert.Equal(GameState.GamePlaying, game.State);
+                Assert.Empty(game.Field<string[]>("values")); // an array, not null: a new world
                 game.Steps(60);
                 Vehicle drill = game.Drill;
                 Assert.Equal(100, loading.Percent);
