@@ -323,8 +323,8 @@ namespace Infinidrill
                     LandTree.Add(node.Item);
             }
 
-            // Settle adds the blocks it wets to its own list only, so the water tree is rebuilt
-            // from the blocks afterwards.
+            // Only the fresh chunks' water is settled; the water tree is then rebuilt over all the
+            // loaded chunks, as its bounds have moved.
             QuadTree<Land> newWater = new QuadTree<Land>(bounds);
             foreach (Chunk chunk in fresh)
             {

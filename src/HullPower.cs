@@ -16,10 +16,12 @@ namespace Infinidrill
             }
             set
             {
-                // This is tested before clamping, and nothing here sets the color back, so the bar
-                // stays red after power recovers.
+                // This is tested before clamping; the bar turns red below 20 and back to its
+                // first color at 20 or more.
                 if (value < 20)
                     color = Color.Red;
+                else
+                    color = new Color(80, 80, 855);
 
                 // Clamped to 0..100, which is also the fill width in pixels: 150 stores 100, -5
                 // stores 0.

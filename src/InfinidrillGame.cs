@@ -463,7 +463,7 @@ namespace Infinidrill
                         if(Keyboard.GetState().IsKeyDown(Keys.I))
                             camera.Move(new Vector2(0, -50f));
                         else if(Keyboard.GetState().IsKeyDown(Keys.K))
-                            camera.Move(new Vector2(0, 500f));
+                            camera.Move(new Vector2(0, 50f));
                         else if(Keyboard.GetState().IsKeyDown(Keys.J))
                             camera.Move(new Vector2(-50f, 0));
                         else if(Keyboard.GetState().IsKeyDown(Keys.L))

@@ -49,16 +49,16 @@ namespace Infinidrill {
         public void Settle(ref QuadTree<Land> water) {
             List<Land> chunks = water.GetAllObjects();
             while (chunks.Count > 0) {
-                Settle(ref chunks);
+                Settle(ref chunks, ref water);
             }
         }
 
         /// <summary>
         /// One pass over the active cells. Cells leave the list once they are empty or unchanged,
         /// and cells that receive water are appended, so the caller repeats passes until the list
-        /// is empty.
+        /// is empty. Cells that receive water join water, and cells that empty leave it.
         /// </summary>
-        private void Settle(ref List<Land> land) {
+        private void Settle(ref List<Land> land, ref QuadTree<Land> water) {
             float flow = 0;
 
             for (int xy = 0; xy < land.Count; xy++) {
@@ -66,6 +66,7 @@ namespace Infinidrill {
 
                 // If block doesnt have water, continue
                 if (land[xy].Liquid <= 0) {
+                    water.Remove(land[xy]);
                     // Decrement xy after RemoveAt so the element that shifts into this index is
                     // not skipped.
                     land.RemoveAt(xy);
@@ -101,6 +102,8 @@ namespace Infinidrill {
                         // already has water from being listed twice.
                         if (bottom.Liquid == 0) {
                             land.Add(bottom);
+                            if (!water.Contains(bottom))
+                                water.Add(bottom);
                         }
                         bottom.Liquid += flow;
                     }
@@ -108,6 +111,7 @@ namespace Infinidrill {
 
                 // If block doesnt have water, continue
                 if (land[xy].Liquid <= 0) {
+                    water.Remove(land[xy]);
                     land.RemoveAt(xy);
                     xy--;
                     continue;
@@ -133,6 +137,8 @@ namespace Infinidrill {
 
                         if (left.Liquid == 0) {
                             land.Add(left);
+                            if (!water.Contains(left))
+                                water.Add(left);
                         }
                         left.Liquid += flow;
                     }
@@ -140,6 +146,7 @@ namespace Infinidrill {
 
                 // If block doesnt have water, continue
                 if (land[xy].Liquid <= 0) {
+                    water.Remove(land[xy]);
                     land.RemoveAt(xy);
                     xy--;
                     continue;
@@ -165,6 +172,8 @@ namespace Infinidrill {
 
                         if (right.Liquid == 0) {
                             land.Add(right);
+                            if (!water.Contains(right))
+                                water.Add(right);
                         }
                         right.Liquid += flow;
                     }
@@ -172,6 +181,7 @@ namespace Infinidrill {
 
                 // If block doesnt have water, continue
                 if (land[xy].Liquid <= 0) {
+                    water.Remove(land[xy]);
                     land.RemoveAt(xy);
                     xy--;
                     continue;
@@ -196,6 +206,8 @@ namespace Infinidrill {
                         land[xy].Liquid -= flow;
                         if (top.Liquid == 0) {
                             land.Add(top);
+                            if (!water.Contains(top))
+                                water.Add(top);
                         }
                         top.Liquid += flow;
                     }
@@ -203,6 +215,7 @@ namespace Infinidrill {
 
                 // If block doesnt have water, continue
                 if (land[xy].Liquid <= 0) {
+                    water.Remove(land[xy]);
                     land.RemoveAt(xy);
                     xy--;
                     continue;

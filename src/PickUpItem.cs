@@ -95,9 +95,8 @@ namespace Infinidrill
                     if (System.Math.Abs(depth.X) < 40)
                         Position += depth;
 
-                    // Reads Rectangle, which is not rebuilt until Update, so later neighbours in
-                    // the same loop are tested against the pre-push box.
-                    player = Rectangle;
+                    // Later neighbours in the same loop are tested against the pushed box.
+                    player = new Rectangle((int) Position.X, (int) Position.Y, size, size);
                     retVal = true;
 
                     // Each hit reverses and halves vertical speed; below 100 the item stops and

@@ -175,6 +175,7 @@ namespace Infinidrill
                     _probabilityInterval = 10;
                     IsCargo = false;
                     BaseValue = 0;
+                    Power = 400;
                     break;
                 // YellowStone has the smallest probabilities of any type, 1 to 2, and a Power of
                 // 800.

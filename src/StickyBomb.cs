@@ -74,6 +74,7 @@ namespace Infinidrill
         {
             Rectangle rectangle = this.Rectangle;
             var potentialColliders = generator.LandTree.GetObjects(rectangle);
+            Stuck = false;
             foreach (Land land in potentialColliders)
             {
                 if (!land.Collidable)
@@ -85,10 +86,6 @@ namespace Infinidrill
                     Velocity = Vector2.Zero;
                     Stuck = true;
                     rectangle = this.Rectangle;
-                }
-                else
-                {
-                    Stuck = false;
                 }
             }
         }

@@ -676,7 +676,7 @@ namespace Infinidrill
                     timer = 1;
                 }
                 velocity = velocity * timer * 2;
-                Grenades.Add(new Grenade(Position, velocity * timer * 2, ssm, 4f));
+                Grenades.Add(new Grenade(Position, velocity, ssm, 4f));
                 soundBank.PlayCue("grenadelaunch");
             }
 

@@ -54,6 +54,8 @@ namespace Infinidrill.Console
 
                 if (!found)
                     _newlyPressed.Add(key);
+                else
+                    _held.Add(key);
             }
 
             // Saved here so the next call compares against this frame.

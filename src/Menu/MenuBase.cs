@@ -96,8 +96,8 @@ namespace Infinidrill.Menu {
                                 soundBank.PlayCue( "click1" );
                                 i.SoundPlaying = false;
                             }
-                            i.Color = Color.White;
                             SetSelectedMenuItem( i );
+                            i.Color = Color.White;
                         } else {
                             // Re-arms the click for the next press on this button.
                             i.SoundPlaying = true;
@@ -109,6 +109,8 @@ namespace Infinidrill.Menu {
                     if (!i.Enabled) {
                         continue;
                     } else if (i.Pressed) {
+                        // Released over it, so staying on it does not tick again.
+                        i.SoundPlaying = true;
                         if (i.GetType() == typeof( MenuInput )) {
                             i.Pressed = false;
                             SetSelectedMenuItem( i );

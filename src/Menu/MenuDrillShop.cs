@@ -121,7 +121,7 @@ namespace Infinidrill.Menu
 
             Vector2 offset = new Vector2(
                 maxWidth / 2 - gridSize * width / 2 + 5,
-                maxHeight / 2 - gridSize * height / 2 + 5);
+                maxHeight / 2 - gridSize * height / 2 + 45);
 
             Rectangle map1frame = new Rectangle(5, 45, maxWidth, maxHeight );
             spriteBatch.Draw(ssm.GetSpriteSheet(), map1frame, sourceRectangleBlank, Color.White);

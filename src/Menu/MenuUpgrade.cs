@@ -108,7 +108,7 @@ namespace Infinidrill.Menu
 
             // Centres the grid in the left area, then shifts it right one tile to leave room for
             // the left drill column.
-            pos = new Vector2(menuWidth/2-(tileSize*rows)/2 + 5 + tileSize, menuHeight/2-(tileSize*cols)/2 + 5);
+            pos = new Vector2(menuWidth/2-(tileSize*rows)/2 + 5 + tileSize, menuHeight/2-(tileSize*cols)/2 + 45);
             r1 = new Rectangle(5, 45, menuWidth, menuHeight);
             r2 = new Rectangle(menuWidth + 25, 45, gd.Viewport.Width - menuWidth - 30, menuHeight);
 

@@ -203,7 +203,7 @@ namespace Infinidrill.Tests
                 }
                 Assert.Equal(2, grenades.Count);
                 Assert.True(thrown[0].X > 0 && thrown[0].Y < 0);
-                Assert.True(thrown[1].Length() > thrown[0].Length() * 2);
+                Assert.InRange(thrown[1].Length() / thrown[0].Length(), 1.5f, 2.5f); // twice the hold, twice the speed
 
                 // Each explodes four seconds after its throw, taking blocks of the room's walls.
                 game.Steps(250);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Infinidrill.Tests
@@ -60,6 +61,23 @@ namespace Infinidrill.Tests
                 var drill = game.SoundBank.GetCue("drill2");
                 drill.SetVariable("Pitch", -8.5f);
                 Assert.Equal(-8f, drill.GetVariable("Pitch"));
+            });
+        }
+
+        [Fact]
+        public void ConsoleReportsAKeyStillDownAsHeldAndOnlyItsFirstFrameAsNew()
+        {
+            game.Run(() =>
+            {
+                var console = new Infinidrill.Console.CommandConsole(game.Game,
+                    game.Game.Content.Load<SpriteFont>("Fonts/debug"), null);
+                console.Update(new GameTime(), new KeyboardState(Keys.A));
+                Assert.Equal(new[] { Keys.A }, console.NewlyPressedKeys);
+                Assert.Empty(console.HeldKeys);
+
+                console.Update(new GameTime(), new KeyboardState(Keys.A, Keys.B));
+                Assert.Equal(new[] { Keys.B }, console.NewlyPressedKeys);
+                Assert.Equal(new[] { Keys.A }, console.HeldKeys);
             });
         }
     }

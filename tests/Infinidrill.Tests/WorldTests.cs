@@ -427,7 +427,7 @@ namespace Infinidrill.Tests
             {
                 // Row 63 is the bottom of chunk row 0, row 64 the top of chunk row 1.
                 Generator world = NewWorld();
-                Solid(world, 10, 62, 12, 65);
+                Solid(world, 10, 62, 12, 66);
                 Land full = Block(world, 11, 63);
                 full.Collidable = false;
                 full.Liquid = 1;
@@ -445,6 +445,14 @@ namespace Infinidrill.Tests
                 world.CalculateCurrent(new Rectangle(-10, -10, 20, 20));
                 Assert.Equal(0f, Block(world, 11, 63).Liquid, 3);
                 Assert.Equal(1f, Block(world, 11, 64).Liquid, 3);
+
+                // Settling keeps the tree it is given: the block it fills joins, the emptied one leaves.
+                Land under = Block(world, 11, 65);
+                under.Collidable = false;
+                var settling = new QuadTree<Land>(new Rectangle(0, 0, Helper.CHUNKSIZE_PIXELS, 2 * Helper.CHUNKSIZE_PIXELS));
+                settling.Add(Block(world, 11, 64));
+                new Liquid(world).Settle(ref settling);
+                Assert.Equal(new[] { under }, settling);
                 Generator.DeleteAllFiles();
             });
         }
